@@ -245,9 +245,9 @@ namespace SteamBoatMod
             float reverseFactor = throttle < 0 ? 0.5f : 1f;
 
             Vector3 force = transform.forward * direction * strength * m_engineForce * reverseFactor;
-            // Acceleration mode ignores the rigidbody's mass, so the thrust does not depend on how
-            // heavy the hull is.
-            m_rigidbody.AddForce(force, ForceMode.Acceleration);
+            // A velocity change ignores the rigidbody's mass, so the thrust does not depend on how
+            // heavy the hull is, and scaled by the frame time it does not depend on the frame rate.
+            m_rigidbody.AddForce(force * Time.deltaTime, ForceMode.VelocityChange);
         }
 
         private void BurnFuel(int throttle)

@@ -202,17 +202,17 @@ namespace UnityEngine
 
     public enum ForceMode
     {
-        Acceleration
+        VelocityChange
     }
 
     public class Rigidbody : Component
     {
         public Vector3 velocity;
 
-        /// <summary>An acceleration changes the velocity by force x frame time, whatever the mass.</summary>
+        /// <summary>A velocity change is added at once, whatever the mass.</summary>
         public void AddForce(Vector3 force, ForceMode mode)
         {
-            velocity = velocity + force * Time.deltaTime;
+            velocity = velocity + force;
         }
     }
 

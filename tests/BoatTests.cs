@@ -114,6 +114,19 @@ public class BoatTests
     }
 
     [Fact]
+    public void ThrustOverOneSecondIsTheSameAtAnyFrameRate()
+    {
+        m_engine.SetFuel(100f);
+        m_engine.SetThrottle(4);
+
+        for (int i = 0; i < 10; i++) Host.Frame(m_boat, 0.1f);
+        Assert.Equal(4f, Velocity.z, 4);
+        for (int i = 0; i < 100; i++) Host.Frame(m_boat, 0.01f);
+
+        Assert.Equal(8f, Velocity.z, 4);
+    }
+
+    [Fact]
     public void ReverseHasHalfTheForceBackwardsAndBurnsAsForward()
     {
         m_engine.SetFuel(100f);
