@@ -261,8 +261,7 @@ namespace SteamBoatMod
             // at least the full interval.
             m_fuelTimer = 0f;
 
-            float newFuel = GetFuel() - 1f;
-            SetFuel(newFuel);
+            SetFuel(GetFuel() - 1f);
 
             MessagePilot("Dampmotor brugte 1 kul. Kul tilbage: " + Mathf.CeilToInt(GetFuel()) + "/" + m_maxFuel);
 
